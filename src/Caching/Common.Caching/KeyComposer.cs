@@ -1,0 +1,42 @@
+using System.ComponentModel;
+using JetBrains.Annotations;
+
+namespace Quasar.Common.Caching;
+
+public static class KeyComposer
+{
+	public static (string, string[]) ComposeKey(params object[] parts)
+		=> ComposeKey(parts.AsSpan());
+
+	public static (string, string[]) ComposeKey(ReadOnlySpan<object> parts)
+	{
+		var converter = TypeDescriptor.GetConverter(typeof(string));
+		
+		var composed = new List<string>(parts.Length);
+		foreach (var part in parts)
+		{
+			if (part is null) continue;
+			
+			if (part is string sValue)
+			{
+				composed.Add(sValue);
+			}
+			else if (converter.CanConvertFrom(part.GetType()))
+			{
+				composed.Add((converter.ConvertFrom(part) as string) ?? "");
+			}
+			else
+			{
+				var propStrings = part.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(part)?.ToString());
+				foreach (var prop in propStrings)
+				{
+					composed.Add($"{prop.Key}:{prop.Value}");
+				}
+			}
+		}
+		
+		var keyString = string.Join(".", composed) ?? "";
+		var segments = keyString.Split('.', StringSplitOptions.RemoveEmptyEntries);
+		return (keyString, segments);
+	}
+}
