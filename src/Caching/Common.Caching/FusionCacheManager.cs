@@ -93,7 +93,7 @@ public class FusionCacheManager: ICacheManager
 	{
 		var (_, parts) = ComposeKey(prefix);
 		
-		return parts.IsEmpty() ? Task.CompletedTask : Remove(parts.First(), token);
+		return parts.IsEmpty() ? Task.CompletedTask : _cache.RemoveByTagAsync(parts.First(), token: token).AsTask();
 	}
 
 	public Task RemoveByParts(params object[] parts)

@@ -10,20 +10,19 @@ public static class KeyComposer
 
 	public static (string, string[]) ComposeKey(ReadOnlySpan<object> parts)
 	{
-		var converter = TypeDescriptor.GetConverter(typeof(string));
-		
 		var composed = new List<string>(parts.Length);
 		foreach (var part in parts)
 		{
 			if (part is null) continue;
+			var converter = TypeDescriptor.GetConverter(part.GetType());
 			
 			if (part is string sValue)
 			{
 				composed.Add(sValue);
 			}
-			else if (converter.CanConvertFrom(part.GetType()))
+			else if (converter.CanConvertFrom(typeof(string)))
 			{
-				composed.Add((converter.ConvertFrom(part) as string) ?? "");
+				composed.Add(converter.ConvertToInvariantString(part) ?? "");
 			}
 			else
 			{
