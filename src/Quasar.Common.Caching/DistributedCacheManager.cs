@@ -94,22 +94,22 @@ public class DistributedCacheManager(IDistributedCache cache)
 
     public string? ComposeKey(params object[] parts)
     {
-        var converter = TypeDescriptor.GetConverter(typeof(string));
         var strings = new List<string>();
 
         foreach (var part in parts.Where(x => x != null))
         {
+            var converter = TypeDescriptor.GetConverter(part!.GetType());
             if (part is string stringPart)
             {
                 strings.Add(stringPart);
             }
-            else if (converter.CanConvertFrom(part!.GetType()))
+            else if (converter.CanConvertFrom(typeof(string)))
             {
-                strings.Add(converter.ConvertFrom(part) as string ?? "");
+                strings.Add(converter.ConvertToInvariantString(part) ?? "");
             }
             else
             {
-                strings.AddRange(part!.GetType().GetProperties()
+                strings.AddRange(part!.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
                     .ToDictionary(p => p.Name, p => p.GetValue(part)?.ToString())
                     .Select(element => element.Key + ":" + element.Value));
             }

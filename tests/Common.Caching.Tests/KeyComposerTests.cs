@@ -16,6 +16,7 @@ public class KeyComposerTests
 		Assert.Equal(["users", "42"], segments);
 		Assert.Equal($"{id}.Admin.2026-12-10", KeyComposer.ComposeKey(id, Kind.Admin, new DateTime(2026, 12, 10)).Item1);
 		Assert.Equal("users.Page:2.Size:", KeyComposer.ComposeKey("users", null!, new { Page = 2, Size = (int?)null }).Item1);
+		Assert.Equal("users.Capacity:1.Count:1", KeyComposer.ComposeKey("users", new List<int>(1) { 7 }).Item1);
 	}
 
 	[Fact]

@@ -26,7 +26,7 @@ public static class KeyComposer
 			}
 			else
 			{
-				var propStrings = part.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(part)?.ToString());
+				var propStrings = part.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0).ToDictionary(p => p.Name, p => p.GetValue(part)?.ToString());
 				foreach (var prop in propStrings)
 				{
 					composed.Add($"{prop.Key}:{prop.Value}");
