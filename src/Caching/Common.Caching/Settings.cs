@@ -10,5 +10,5 @@ public sealed class Settings
 	public bool UseDistributedL2 { get; set; }
 	public bool UseBackplane { get; set; }
 	public FusionCacheEntryOptions DefaultEntryOptions { get; set; } =
-		new FusionCacheEntryOptions(duration: new TimeSpan?());
+		new FusionCacheEntryOptions(duration: null);
 }
