@@ -34,7 +34,7 @@ public static class KeyComposer
 			}
 		}
 		
-		var keyString = string.Join(".", composed) ?? "";
+		var keyString = string.Join(".", composed);
 		var segments = keyString.Split('.', StringSplitOptions.RemoveEmptyEntries);
 		return (keyString, segments);
 	}
