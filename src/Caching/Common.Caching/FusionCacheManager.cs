@@ -105,8 +105,8 @@ public class FusionCacheManager: ICacheManager
 		=> RemoveByParts(parts, CancellationToken.None);
 	public Task RemoveByParts(ReadOnlySpan<object> parts, CancellationToken token)
 	{
-		var (_, keys) = ComposeKey(parts);
-		return _cache.RemoveByTagAsync(keys, token: token).AsTask();
+		var (_, tags) = ComposeKey(parts);
+		return _cache.RemoveByTagAsync(tags, token: token).AsTask();
 	}
 
 	public async Task Clear(CancellationToken token = default)
